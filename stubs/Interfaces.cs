@@ -55,13 +55,13 @@ namespace torneTec.InterfaceDefinitions.PlatformManagement
 
     public enum PlugState { Plugged, Unplugged }
 
-    public enum ProcessorState { Unknown, Offline, Idle, Running, Restarting, Stopped }
+    public enum ProcessorState { Offline, Idle, Running, Restarting, Stopped }
 
     [Flags]
     public enum LoadOption { None = 0, Flash = 1 }
 
     [Flags]
-    public enum FlashOption { FO_None = 0, FO_TRC = 1, FO_RTA = 2, FO_MAP = 4, FO_IMG = 8 }
+    public enum FlashOption { FO_TRC = 1, FO_RTA = 2, FO_MAP = 4, FO_IMG = 8 }
 }
 
 namespace torneTec.InterfaceDefinitions.PlatformManagement.Internal

@@ -71,9 +71,8 @@ namespace torneTec.Clib
         public ClibPlatformInfo(DS1401Unit unit) { Unit = unit; }
 
         public DS1401Unit Unit { get; private set; }
-        public bool Disposed { get; private set; }
 
-        public void Dispose() { Disposed = true; }
+        public void Dispose() { }
     }
 
     public class ClibAccess : IClibAccess, IDisposable
