@@ -95,9 +95,13 @@ namespace torneTec.PlatformManagement.PlatformObjects
         protected PlugState PlugStateInternal { get { return null == Unit ? PlugState.Unplugged : PlugState.Plugged; } }
         protected ProcessorState ProcessorStateInternal
         {
-            get { return m_ConnectionState == ConnectionState.Connected && null != Unit ? Unit.ProcessorState : ProcessorState.Offline; }
+            get
+            {
+                var unit = m_ConnectionState == ConnectionState.Connected ? Unit : null;
+                return null == unit ? ProcessorState.Offline : unit.ProcessorState;
+            }
         }
-        protected string RTApplicationInFlash { get { return null == Unit ? null : Unit.FlashApplication; } }
+        protected string RTApplicationInFlash { get { var unit = Unit; return null == unit ? null : unit.FlashApplication; } }
 
         /// <summary>The unit behind the driver, null while it is unplugged.</summary>
         internal DS1401Unit Unit
