@@ -29,9 +29,8 @@ var unit = new DS1401Unit
 var driver = new ClibDriver(unit);
 var messages = new MessageWrapper();
 var features = new FeatureManager();
-var flightRecorder = new UsbFlightRecorderProvider();
 features.Features["FlashManagementProvider"] = new FlashManagementProvider();
-features.Features["FlightRecorderProvider"] = flightRecorder;
+features.Features["FlightRecorderProvider"] = new UsbFlightRecorderProvider();
 features.Types[ObjectFactoryTypeNames.DS1401Loader] = index => new DS1401Loader(index);
 var platform = new DS1401Platform(new PlatformCreationInfo(unit.BoardIndex, driver, messages), name);
 
