@@ -500,7 +500,7 @@ namespace torneTec.PlatformManagement.Platforms
             var clibPlatformInfo = GetClibPlatformInfo();
             var clibPlatformAccess = clibAccessMgmt.CreatePlatformAccess(clibPlatformInfo);
             messageModuleHelper =
-                new DS1401MessageModuleHelper(MessageWrapper, ((BasePlatform)this).PoName, BoardIndexInternal, clibPlatformAccess);
+                new DS1401MessageModuleHelper(MessageWrapper, PoName, BoardIndexInternal, clibPlatformAccess);
         }
 
         protected override IPNGDownloadManager NewDownloadManager()
