@@ -123,9 +123,8 @@ namespace torneTec.PlatformManagement.Platforms
             ObjFact factory = FeatureManager as ObjFact;
             // The board index is passed to the factory so that the loader is bound to this
             // particular unit.
-            IPNGLoader loader = factory.CreateFromQualifiedName<IPNGLoader>(ObjFactTypes.DS1401Loader,
-                                                                            false, BoardIndexInternal);
-            return loader;
+            return factory.CreateFromQualifiedName<IPNGLoader>(ObjFactTypes.DS1401Loader,
+                                                               false, BoardIndexInternal);
         }
 
         #endregion internal implementation
@@ -333,8 +332,7 @@ namespace torneTec.PlatformManagement.Platforms
 
         public override IRealTimeApplication LoadRTApplication(string applicationFullPath, LoadOption options)
         {
-            var result=  base.LoadRTApplication(applicationFullPath, options);
-            return result;
+            return base.LoadRTApplication(applicationFullPath, options);
         }
 
         #endregion load operations
@@ -437,8 +435,7 @@ namespace torneTec.PlatformManagement.Platforms
                 // Cast is evaluated lazily, so an element that does not implement IIOBoard throws
                 // an InvalidCastException only when the sequence is enumerated. The sequence also
                 // reflects later changes to ioPlatforms.
-                var ioBoards = this.ioPlatforms.Cast<IIOBoard>();
-                return ioBoards;
+                return this.ioPlatforms.Cast<IIOBoard>();
             }
         }
 

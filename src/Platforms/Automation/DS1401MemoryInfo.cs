@@ -45,7 +45,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 {
                     // The flag is disposed when the read ends, so the automation state covers only
                     // this property access.
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         return this.GlobalRAMSize;
                     }
@@ -67,7 +67,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 }
                 else
                 {
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         // Goes to the public LocalRAMSize below, which checks access first and
                         // then throws NotImplementedException.
@@ -91,7 +91,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 }
                 else
                 {
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         // Goes to the public FlashEPROMSize below, so automation clients get its
                         // exception, not a size.

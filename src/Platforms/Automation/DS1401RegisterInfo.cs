@@ -52,7 +52,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 {
                     // The flag marks the call as coming from automation for the length of the
                     // public property read.
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         return this.NetClient;
                     }
@@ -70,7 +70,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 }
                 else
                 {
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         this.NetClient = value;
                     }
@@ -95,7 +95,7 @@ namespace torneTec.PlatformManagement.Platforms.Automation
                 }
                 else
                 {
-                    using (AutomationFlag flag = new AutomationFlag(true))
+                    using (new AutomationFlag(true))
                     {
                         return this.Type;
                     }
