@@ -255,7 +255,7 @@ namespace torneTec.PlatformManagement.PlatformObjects.Utils
             }
         }
 
-        public abstract void CheckError(IClibAccessManagement clibAccess);
+        public abstract void CheckError(IClibAccessManagement clibAccessMgmt);
 
         public void Dispose()
         {
@@ -294,10 +294,10 @@ namespace torneTec.PlatformManagement.PlatformObjects.DownloadManager
         private readonly IClibPlatformAccess m_PlatformAccess;
         private readonly IntPtr m_DriverHandle;
 
-        protected PhsDownloadManager(IPNGLoader source, IPlatformObject platform, MessageWrapper msgWrapper,
+        protected PhsDownloadManager(IPNGLoader loader, IPlatformObject platform, MessageWrapper msgWrapper,
             EventHandler<RtaLoadProgressEventArgs> progressEventHandler, IClibPlatformAccess platformAccess, IntPtr driverHandle)
         {
-            Loader = source;
+            Loader = loader;
             OwnerPlatform = (BasePlatform)platform;
             MessageWrapper = msgWrapper;
             m_Progress = progressEventHandler;

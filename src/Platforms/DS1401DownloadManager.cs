@@ -18,13 +18,13 @@ namespace torneTec.PlatformManagement.Platforms
         ///   Initializes a new instance of the DS1401DownloadManager class.
         /// </summary>
         public DS1401DownloadManager(
-          IPNGLoader source,
+          IPNGLoader loader,
           IPlatformObject platform,
           MessageWrapper msgWrapper,
           EventHandler<RtaLoadProgressEventArgs> progressEventHandler,
           IClibPlatformAccess platformAccess,
           IntPtr driverHandle)
-          : base(source, platform, msgWrapper, progressEventHandler, platformAccess, driverHandle)
+          : base(loader, platform, msgWrapper, progressEventHandler, platformAccess, driverHandle)
         {
         }
 

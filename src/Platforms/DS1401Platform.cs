@@ -504,10 +504,10 @@ namespace torneTec.PlatformManagement.Platforms
         {
             IPNGDownloadManager downloadMgr = null;
             var clibPlInfo = GetClibPlatformInfo();
-            var clibAccess = clibAccessMgmt.CreatePlatformAccess(clibPlInfo);
+            var clibPlatformAccess = clibAccessMgmt.CreatePlatformAccess(clibPlInfo);
             // The method returns null when either the platform access or the loader cannot be
             // created. Callers must handle a missing download manager.
-            if (null != clibAccess)
+            if (null != clibPlatformAccess)
             {
                 var loader = CreateLoaderWrapper();
                 if (null != loader)
@@ -518,7 +518,7 @@ namespace torneTec.PlatformManagement.Platforms
                                                     this,
                                                     base.MessageWrapper,
                                                     new EventHandler<RtaLoadProgressEventArgs>(this.DownloadManager_DownloadProgressed),
-                                                    clibAccess,
+                                                    clibPlatformAccess,
                                                     this.clibAccessMgmt.DriverHandle);
                 }
             }

@@ -23,13 +23,13 @@ namespace torneTec.PlatformManagement.PlatformObjects.Utils
         /// <summary>
         ///   Method that checks all Error Bits (General platform object)
         /// </summary>
-        public override void CheckError(IClibAccessManagement clibAccess)
+        public override void CheckError(IClibAccessManagement clibAccessMgmt)
         {
             // A disabled helper does nothing: no platform info is fetched and no messages are
             // shown.
             if (Enabled)
             {
-                IClibPlatformInfo platformInfo = clibAccess.GetPlatformInfo(BoardIndex);
+                IClibPlatformInfo platformInfo = clibAccessMgmt.GetPlatformInfo(BoardIndex);
                 if (platformInfo != null)
                 {
                     IClibAccess access = null;
@@ -37,7 +37,7 @@ namespace torneTec.PlatformManagement.PlatformObjects.Utils
                     {
                         // A null access skips every check and shows nothing, but the finally block
                         // still runs and clears the access on PlatformAccess.
-                        access = clibAccess.CreateClibAccess("ChkError");
+                        access = clibAccessMgmt.CreateClibAccess("ChkError");
                         if (access != null)
                         {
                             // Connect to the platform. 
